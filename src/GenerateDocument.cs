@@ -1,0 +1,516 @@
+namespace GeneratePDF
+{
+    using System;
+    using System.Collections.Generic;
+    using System.Data;
+    using System.Data.SqlClient;
+    using System.IO;
+    using System.Linq;
+    using System.Text.RegularExpressions;
+
+    public static class GenerateDocument
+    {
+        public static byte[] GeneratePDF(string ConnectionString, int idFormat, string RecordId, string ImgDirectory = "", string baseUrl = "")
+        {
+            var htmlObject = GetHtmlObject(ConnectionString, idFormat, RecordId, ImgDirectory, baseUrl);
+            return PDFConverter.ConvertHTMLStringToPDF(htmlObject.Header, htmlObject.Body, htmlObject.Footer);
+        }
+
+        public static byte[] GeneratePDFFromHTML(string html)
+        {
+            return PDFConverter.ConvertHTMLStringToPDF("", html, "");
+        }
+
+        public static string GenerateHTML(string ConnectionString, int idFormat, string RecordId, string ImgDirectory = "", string baseUrl = "")
+        {
+            var htmlObject = GetHtmlObject(ConnectionString, idFormat, RecordId, ImgDirectory, baseUrl);
+            string html = htmlObject.Header + htmlObject.Body + htmlObject.Footer;
+            return html;
+        }
+
+        /// <summary>
+        /// Para cambiar los FLD[ ] por datos reales
+        /// </summary>
+        /// <param name="idObject"></param>
+        /// <param name="query"></param>
+        /// <param name="ConnectionString"></param>
+        /// <param name="RecordId"></param>
+        public static string replaceFLDParameters(int idObject, string query, string ConnectionString, string RecordId)
+        {            
+            query = query.Replace("&lt;", "<");
+            query = query.Replace("&gt;", ">");
+            query = query.Replace("&le;", "<=");
+            query = query.Replace("&ge;", "≥");
+            if (!query.Contains("FLD")) return query;
+
+            var dataSetDatos = DBManager.ExecuteQuery(ConnectionString, "SELECT Class_Name, Physical_Name  " +
+                                                                      " FROM Spartan_Metadata WHERE Identifier_Type = 1 AND Object_Id = " + idObject);            
+            var className = dataSetDatos.Tables[0].Rows[0]["Class_Name"].ToString();
+            var physical_name = dataSetDatos.Tables[0].Rows[0]["Physical_Name"].ToString();
+            var recordParameters = new List<SqlParameter>();
+            recordParameters.Add(new SqlParameter { DbType = DbType.String, Value = RecordId, ParameterName = "@RecordId" });
+            var dataSetDatos2 = DBManager.ExecuteQuery(ConnectionString, "SELECT * FROM " + className + " WHERE " + physical_name + " = @RecordId", recordParameters);
+            var row = dataSetDatos2.Tables[0].Rows[0];
+            foreach (DataColumn dc in row.Table.Columns)
+            {
+                query = query.Replace("FLD[" + dc.ColumnName.ToString() + "]", row[dc.ColumnName].ToString().Replace("'", "''"));
+            }
+
+
+            return query;
+        }
+
+        public static HtmlObject GetHtmlObject(string ConnectionString, int idFormat, string RecordId, string ImgDirectory = "", string baseUrl = "")
+        {
+            try
+            {
+                string header = "";
+                string body = "";
+                string footer = "";
+
+                /* GET FORMAT FROM SQL */
+                var parameters = new List<SqlParameter>();
+                parameters.Add(new SqlParameter { DbType = DbType.Int32, Value = idFormat, ParameterName = "@Format" });
+                var dataSetWorkFlows = DBManager.GetFromSP(ConnectionString, "Sp_GetFormatById", parameters);
+
+
+                header = dataSetWorkFlows.Tables[0].Rows[0]["Header"].ToString();
+                body = dataSetWorkFlows.Tables[0].Rows[0]["Body"].ToString();
+                footer = dataSetWorkFlows.Tables[0].Rows[0]["Footer"].ToString();
+                int idObject = Convert.ToInt32(dataSetWorkFlows.Tables[0].Rows[0]["Object"]);
+
+
+                string dataFieldPathsRegEx = @"data-fieldpath=""(.*?)""";
+                string spanBusinessCardRegEx = @"<span class=""h-card""(.*?)</span>";
+                string spanBusinessCardSQLRegEx = @"<span class=""h-card sql""(.*?)</span>";
+                string divBusinessCardSQLTableRegEx = @"<div class=""h-card sqlTable""(.|\n)*?</div>";
+                string spanBusinessCardTemplateSQLTableRegEx = @"<!--INISQLTABLE-->((.|\n)*)<!--ENDSQLTABLE-->";
+                string spanBusinessCardTemplateRepeatRegEx = @"<!--INIREPEAT-->((.|\n)*)<!--ENDREPEAT-->";
+
+                Regex rgxPath = new Regex(dataFieldPathsRegEx);
+                string path = "";
+                string classId = "";
+                string dataFileinBody = "";
+                Regex rgSpans = new Regex(spanBusinessCardRegEx);
+                Regex rgSpamsSQL = new Regex(spanBusinessCardSQLRegEx);
+                Regex rgSpansDivSQL = new Regex(divBusinessCardSQLTableRegEx);
+                Regex rgSpamsTemplateSQLTable = new Regex(spanBusinessCardTemplateSQLTableRegEx);
+                Regex rgSpamsTemplateRepeat = new Regex(spanBusinessCardTemplateRepeatRegEx);
+
+
+                string imgRegEx = @"<img alt="""" (.*?)>";
+                Regex rgSpamsImg = new Regex(imgRegEx);
+                string imgSrc = @"src=""(.*?)""";
+                Regex rgSpamsImgSrc = new Regex(imgSrc);
+
+                string dataQueryRegEx = @"data-query=""(.*?)""";
+                Regex rgDataQuery = new Regex(dataQueryRegEx);
+
+                List<String> sbody = new List<string>();
+                List<String> sheader = new List<string>();
+                List<String> sfooter = new List<string>();
+
+                // for validation of repeat for metadata
+                int iInicial = 0;
+                int iFinal = 0;
+
+                string fielBms5 = "";
+                string fielBms5Attributes = "";
+                string[] attribute = null;
+                bool flagcontinue = false;
+                            
+     
+
+                while (body.ToUpper().Contains("[I-BLOQUEMR]"))
+                {
+                    flagcontinue = false;
+                    string value = "";
+                    body = body.Replace("<p>[I-BLOQUEMR]</p>", "[I-BLOQUEMR]");
+                    body = body.Replace("<p>[F-BLOQUEMR]</p>", "[F-BLOQUEMR]");
+                    iInicial = 0;
+                    iInicial = body.IndexOf("[I-BLOQUEMR]");
+                    if (iInicial != 0)
+                    {
+                        for (int j = iInicial; j <= body.Length - 1 && !flagcontinue; j++)
+                        {
+                            if (body.Substring(j, 12).ToUpper() == "[F-BLOQUEMR]")
+                            {
+                                iFinal = j;
+                                j = body.Length;
+                                flagcontinue = true;
+                            }
+                        }
+                        fielBms5 = "";
+                        fielBms5 = body.Substring(iInicial, ((iFinal - iInicial) + 12));
+
+                        //recorremos si tiene repetidos y los cambiamos a como deberia 
+                        List<string> spansReapeat = new List<string>();
+
+                        string replaceWith = "";
+                        fielBms5Attributes = "";
+
+                        foreach (Match dataPath in rgSpans.Matches(fielBms5))
+                        {
+                            spansReapeat.Add(dataPath.Value);
+
+                            path = rgxPath.Match(dataPath.Value).Value.Replace("data-fieldpath=", "").Replace("\"", "");
+                            classId = path.Split('.')[0];
+                            fielBms5Attributes += path + ",";
+                        }
+                        fielBms5Attributes = fielBms5Attributes != string.Empty ? fielBms5Attributes.Remove(fielBms5Attributes.Length - 1) : fielBms5Attributes;
+
+                        string dataFileBMS5 = "";
+                        List<string> sbodyBMS5 = new List<string>();
+                        string bms5 = "";
+                        parameters = new List<SqlParameter>();
+                        parameters.Add(new SqlParameter { DbType = DbType.String, Value = RecordId, ParameterName = "@Clave" });
+                        parameters.Add(new SqlParameter { DbType = DbType.Int32, Value = idFormat, ParameterName = "@FormatId" });
+                        parameters.Add(new SqlParameter { DbType = DbType.String, Value = fielBms5Attributes, ParameterName = "@fields" });
+                        parameters.Add(new SqlParameter { DbType = DbType.String, Value = classId, ParameterName = "@principalClassId" });
+                        var dataSetWorkFlowsBMS5 = DBManager.GetFromSP(ConnectionString, "Sp_GetValuesForFormatByFields", parameters);
+
+                        if (dataSetWorkFlowsBMS5.Tables.Count > 0)
+                        {
+                            foreach (DataRow u5 in dataSetWorkFlowsBMS5.Tables[0].Rows)
+                            {
+                                bms5 = "";
+
+                                replaceWith = fielBms5.Replace("[F-BLOQUEMR]", "").Replace("[I-BLOQUEMR]", "");
+                                foreach (var validateDataPath in spansReapeat)
+                                {
+
+                                    path = rgxPath.Match(validateDataPath).Value.Replace("data-fieldpath=", "").Replace("\"", "");
+                                    dataFileBMS5 = u5[path].ToString();
+                                    replaceWith = replaceWith.Replace(validateDataPath, ReplacePropertyBags(validateDataPath, dataFileBMS5));
+                                    bms5 += dataFileBMS5;
+
+                                    // validacion de dato de archivo
+                                    foreach (DataColumn column in dataSetWorkFlowsBMS5.Tables[0].Columns)
+                                    {
+                                        if (column.ToString() == path)
+                                        {
+                                            string nameColum = u5[column].ToString();
+                                            if (nameColum != string.Empty)
+                                            {
+                                                attribute = column.ColumnName.Split('.');
+                                                parameters = new List<SqlParameter>();
+                                                parameters.Add(new SqlParameter { DbType = DbType.Int32, Value = attribute[attribute.Length - 1], ParameterName = "@AttributeId" });
+                                                var dataSpartanMatadata = DBManager.GetFromSP(ConnectionString, "sp_GetSpartan_Metadata", parameters);
+                                                if (dataSpartanMatadata.Tables.Count > 0 && dataSpartanMatadata.Tables[0].Rows.Count > 0 && dataSpartanMatadata.Tables[0].Rows[0]["Attribute_Type"].ToString() == "7")
+                                                {
+                                                    int file_Id = Convert.ToInt32(nameColum);
+                                                    parameters = new List<SqlParameter>();
+                                                    parameters.Add(new SqlParameter { DbType = DbType.Int32, Value = file_Id, ParameterName = "@File_Id" });
+                                                    var dataFileInfo = DBManager.GetFromSP(ConnectionString, "sp_GetSpartan_File", parameters);
+                                                    if (dataFileInfo.Tables.Count > 0 && dataFileInfo.Tables[0].Rows.Count > 0)
+                                                    {
+                                                        dataFileinBody = ImgDirectory + nameColum + "/" + dataFileInfo.Tables[0].Rows[0]["Description"].ToString();
+                                                    }
+                                                    string img = "<img src = '" + dataFileinBody + "' height = '115' width = '115' >";
+                                                    if (replaceWith != "")
+                                                    {
+                                                        replaceWith = replaceWith.Replace(nameColum, img);
+                                                    }
+
+                                                }
+
+                                            }
+
+                                        }
+                                    }
+                                }                                
+                                value += replaceWith;
+                                sbodyBMS5.Add(bms5);    
+                            }
+                        }
+
+                        if (value.Trim() != string.Empty)
+                        {
+                            body = body.Replace(fielBms5, value);
+                        }
+                        else
+                        {
+                            body = body.Replace(fielBms5, fielBms5.Replace("[F-BLOQUEMR]", "").Replace("[I-BLOQUEMR]", ""));
+                        }
+                    }
+
+                    //revalidacion y cambio campos SQL
+                    foreach (Match match in rgSpamsSQL.Matches(fielBms5))
+                    {
+                        var toReplace = rgDataQuery.Match(match.Value).Value.Replace("data-query=", "").Replace("\"", "");
+                        var valor = DBManager.RegresaDato(ConnectionString, "sp_ExecuteQuery '" + toReplace.Replace("'", "''") + "'");
+                        fielBms5 = fielBms5.Replace(match.Value, ReplacePropertyBags(match.Value, valor));
+                    }
+                }
+
+
+                while (body.ToUpper().Contains("[MSC]"))
+                {
+                    string value = "";
+                    body = body.Replace("<p>[MSC]</p>", "[MSC]");
+                    body = body.Replace("<p>[FMSC]</p>", "[FMSC]");
+                    iInicial = 0;
+                    iInicial = body.IndexOf("[MSC]");
+                    if (iInicial != 0)
+                    {
+                        for (int j = iInicial; j <= body.Length - 1; j++)
+                        {
+                            if (body.Substring(j, 6).ToUpper() == "[FMSC]")
+                            {
+                                iFinal = j;
+                                j = body.Length;
+                            }
+                        }
+                        fielBms5 = "";
+                        fielBms5 = body.Substring(iInicial, ((iFinal - iInicial) + 6));
+
+                        //recorremos si tiene repetidos y los cambiamos a como deberia 
+                        List<string> spansReapeat = new List<string>();
+
+                        fielBms5Attributes = "";
+                        path = "";
+                        classId = "";
+                        foreach (Match dataPath in rgSpans.Matches(fielBms5))
+                        {
+                            spansReapeat.Add(dataPath.Value);
+
+                            path = rgxPath.Match(dataPath.Value).Value.Replace("data-fieldpath=", "").Replace("\"", "");
+                            classId = path.Split('.')[0];
+                            fielBms5Attributes += path + ",";
+                        }
+                        fielBms5Attributes = fielBms5Attributes.Remove(fielBms5Attributes.Length - 1);
+
+                        parameters = new List<SqlParameter>();
+                        parameters.Add(new SqlParameter { DbType = DbType.String, Value = RecordId, ParameterName = "@Clave" });
+                        parameters.Add(new SqlParameter { DbType = DbType.Int32, Value = idFormat, ParameterName = "@FormatId" });
+                        parameters.Add(new SqlParameter { DbType = DbType.String, Value = fielBms5Attributes, ParameterName = "@fields" });
+                        parameters.Add(new SqlParameter { DbType = DbType.String, Value = classId, ParameterName = "@principalClassId" });
+                        var dataSetWorkFlowsBMS5 = DBManager.GetFromSP(ConnectionString, "Sp_GetValuesForFormatByFields", parameters);
+
+                        List<string> sbodyBMS5Repeat = new List<string>();
+
+                        string valorDato = "";
+                        if (dataSetWorkFlowsBMS5.Tables.Count > 0)
+                        {
+                            foreach (DataRow u5 in dataSetWorkFlowsBMS5.Tables[0].Rows)
+                            {
+                                valorDato = "";
+
+                                foreach (var validateDataPath in spansReapeat)
+                                {
+                                    path = rgxPath.Match(validateDataPath).Value.Replace("data-fieldpath=", "").Replace("\"", "");
+
+                                    valorDato += u5[path].ToString();
+                                }
+
+                                if (!sbodyBMS5Repeat.Contains(valorDato))
+                                {
+                                    value += u5[path].ToString() + ", ";
+                                    sbodyBMS5Repeat.Add(valorDato);
+                                }
+
+                                
+                            }
+                        }
+                        body = body.Replace(fielBms5, value);
+                    }
+                }
+
+
+                string query = "";
+
+                //################## FOR GET DATA FILE BODY ######################
+                foreach (Match dataPath in rgSpans.Matches(body))
+                {
+                    sbody.Add(dataPath.Value);
+
+                    path = rgxPath.Match(dataPath.Value).Value.Replace("data-fieldpath=", "").Replace("\"", "");
+                    classId = path.Split('.')[0];
+
+                    query = query + path + ",";
+                }
+
+                //################## FOR GET DATA FILE HEADER ######################
+                foreach (Match dataPath in rgSpans.Matches(header))
+                {
+                    sheader.Add(dataPath.Value);
+
+                    path = rgxPath.Match(dataPath.Value).Value.Replace("data-fieldpath=", "").Replace("\"", "");
+                    classId = path.Split('.')[0];
+
+                    query = query + path + ",";
+                }
+
+                //################## FOR GET DATA FILE FOOTER ######################
+                foreach (Match dataPath in rgSpans.Matches(footer))
+                {
+                    sfooter.Add(dataPath.Value);
+
+                    path = rgxPath.Match(dataPath.Value).Value.Replace("data-fieldpath=", "").Replace("\"", "");
+                    classId = path.Split('.')[0];
+
+                    query = query + path + ",";
+                }
+
+
+
+                //************************************************************************************
+                //Para consultas tipo tablas SQL
+                //************************************************************************************
+
+
+                foreach (Match match in rgSpansDivSQL.Matches(body))
+                {
+                    var toReplace = rgDataQuery.Match(match.Value).Value.Replace("data-query=", "").Replace("\"", "");
+                    toReplace = replaceFLDParameters(idObject, toReplace, ConnectionString, RecordId);
+                    var dataSetTable = DBManager.ExecuteQuery(ConnectionString, toReplace.Replace("'", "''"));
+                    var resultSet = rgSpamsTemplateSQLTable.Matches(match.Value);
+                    if (resultSet.Count > 0)
+                    {
+                        var resultSetRepeat = rgSpamsTemplateRepeat.Matches(match.Value);
+
+                        if (resultSetRepeat != null && resultSetRepeat.Count > 0)
+                        {
+                            string repeat = string.Empty;
+                            foreach (DataRow row2 in dataSetTable.Tables[0].Rows)
+                            {
+
+
+                                string repeatValue = resultSetRepeat[0].Value.Replace("<!--INIREPEAT-->", string.Empty).Replace("<!--ENDREPEAT-->", string.Empty);
+                                foreach (DataColumn dc in row2.Table.Columns)
+                                {
+                                    repeatValue = repeatValue.Replace("FLD[" + dc.ColumnName.ToString() + "]", row2[dc.ColumnName].ToString());
+                                }
+                                repeat += repeatValue;
+                            }
+                            var strBloque = resultSet[0].Value.Replace(resultSetRepeat[0].Value, repeat).Replace("<!--INISQLTABLE-->", string.Empty).Replace("<!--ENDSQLTABLE-->", string.Empty);
+                            body = body.Replace(match.Value, strBloque);
+                        }
+
+
+
+
+                    }
+                }
+
+                string fileNameRegEx = "fileName=(.*?)&";
+                Regex rgSpamsFileName = new Regex(fileNameRegEx);
+
+                foreach (Match match in rgSpamsImg.Matches(body))
+                {
+                    var toReplaceRoute = match.Value;
+                    var toReplace = rgSpamsImgSrc.Match(match.Value).Value.Replace("src=", "").Replace("\"", "");
+                    var uri = new Uri(toReplace);
+                    var pathWithoutHost = rgSpamsFileName.Match(toReplace).Value.Replace("fileName=", "").Replace("&", "");
+                    if (baseUrl != string.Empty)
+                    {
+                        var valor = baseUrl + "Uploads" + "/" + "ImagesCkEditor" + "/" + "Formatos" + "/" + pathWithoutHost;
+                        toReplaceRoute = toReplaceRoute.Replace(uri.ToString(), valor);
+                        body = body.Replace(match.Value, toReplaceRoute);
+                    }
+                }
+
+                foreach (Match match in rgSpamsSQL.Matches(body))
+                {
+                    var toReplace = rgDataQuery.Match(match.Value).Value.Replace("data-query=", "").Replace("\"", "");
+                    toReplace = replaceFLDParameters(idObject, toReplace, ConnectionString, RecordId);
+                    var valor = DBManager.RegresaDato(ConnectionString, "sp_ExecuteQuery '" + toReplace.Replace("'", "''") + "'");
+                    body = body.Replace(match.Value, ReplacePropertyBags(match.Value, valor));
+                }
+
+                query = query.Trim().Length > 0 ? query.Remove(query.Length - 1) : query;
+                parameters = new List<SqlParameter>();
+                parameters.Add(new SqlParameter { DbType = DbType.String, Value = RecordId, ParameterName = "@Clave" });
+                parameters.Add(new SqlParameter { DbType = DbType.Int32, Value = idFormat, ParameterName = "@FormatId" });
+                parameters.Add(new SqlParameter { DbType = DbType.String, Value = query, ParameterName = "@fields" });
+                parameters.Add(new SqlParameter { DbType = DbType.String, Value = classId, ParameterName = "@principalClassId" });
+                var dataSetWorkFlowsFileValues = DBManager.GetFromSP(ConnectionString, "Sp_GetValuesForFormatByFields", parameters);
+
+                if (dataSetWorkFlowsFileValues.Tables.Count > 0 && dataSetWorkFlowsFileValues.Tables[0].Rows.Count > 0)
+                {
+                    foreach (DataColumn dc in dataSetWorkFlowsFileValues.Tables[0].Columns)
+                    {
+                        var valor = dataSetWorkFlowsFileValues.Tables[0].Rows[0][dc].ToString();
+                        if (valor != string.Empty)
+                        {
+                            attribute = dc.ColumnName.Split('.');
+                            parameters = new List<SqlParameter>();
+                            parameters.Add(new SqlParameter { DbType = DbType.Int32, Value = attribute[1], ParameterName = "@AttributeId" });
+                            var dataSpartanMatadata = DBManager.GetFromSP(ConnectionString, "sp_GetSpartan_Metadata", parameters);
+                            if (dataSpartanMatadata.Tables.Count > 0 && dataSpartanMatadata.Tables[0].Rows.Count > 0 && dataSpartanMatadata.Tables[0].Rows[0]["Attribute_Type"].ToString() == "7")
+                            {
+                                int file_Id = Convert.ToInt32(valor);
+                                parameters = new List<SqlParameter>();
+                                parameters.Add(new SqlParameter { DbType = DbType.Int32, Value = file_Id, ParameterName = "@File_Id" });
+                                var dataFileInfo = DBManager.GetFromSP(ConnectionString, "sp_GetSpartan_File", parameters);
+                                if (dataFileInfo.Tables.Count > 0 && dataFileInfo.Tables[0].Rows.Count > 0)
+                                {
+                                    dataFileinBody = ImgDirectory + valor + "/" + dataFileInfo.Tables[0].Rows[0]["Description"].ToString();
+                                }
+                                valor = "<img src = '" + dataFileinBody + "' height = '115' width = '115' >";
+                            }
+                        }
+                        if (valor == "True") { valor = "Sí"; }
+                        if (valor == "False") { valor = "No"; }
+
+                        string replaceWith = sheader.Where(x => x.Contains("\"" + dc.ColumnName + "\"")).FirstOrDefault() ?? "";
+                        if (header != "" && replaceWith != "")
+                        {
+                            header = header.Replace(replaceWith, ReplacePropertyBags(replaceWith, valor));
+                        }
+
+                        replaceWith = sbody.Where(x => x.Contains("\"" + dc.ColumnName + "\"")).FirstOrDefault() ?? "";
+                        if (body != "" && replaceWith != "")
+                        {
+                            body = body.Replace(replaceWith, ReplacePropertyBags(replaceWith, valor));
+                        }
+
+                        replaceWith = sfooter.Where(x => x.Contains("\"" + dc.ColumnName + "\"")).FirstOrDefault() ?? "";
+                        if (footer != "" && replaceWith != "")
+                        {
+                            footer = footer.Replace(replaceWith, ReplacePropertyBags(replaceWith, valor));
+                        }
+                    }
+                }
+                
+                body = PDFConverter.FormatterSpecialCharacters(ConnectionString, body);
+                header = PDFConverter.FormatterSpecialCharacters(ConnectionString, header);
+                footer = PDFConverter.FormatterSpecialCharacters(ConnectionString, footer);
+                HtmlObject htmlObject = new HtmlObject { Body = body, Header = header, Footer = footer };
+                return htmlObject;
+            }
+            catch (FileNotFoundException e)
+            {
+                throw e;
+            }
+            catch (IOException e)
+            {
+                throw e;
+            }
+        }
+
+        private static string ReplacePropertyBags(string toReplace, string valor)
+        {
+            string defaultValueRegEx = "data-default=\"(.*?)\"";
+            string formatRegEx = "data-format=\"(.*?)\"";
+            Regex rgSpamsDefault = new Regex(defaultValueRegEx);
+            Regex rgSpamsFormat = new Regex(formatRegEx);
+            string valorDefault = rgSpamsDefault.Match(toReplace).Value.Replace("data-default=", "").Replace("\"", "");
+            string valorFormat = rgSpamsFormat.Match(toReplace).Value.Replace("data-format=", "").Replace("\"", "");
+
+            if (valor == "" && valorDefault != null && valorDefault != "")
+            {
+                valor = valorDefault;
+            }
+
+            return valor;
+        }
+    }
+
+    public class HtmlObject
+    {
+        public string Header { get; set; }
+        public string Body { get; set; }
+        public string Footer { get; set; }
+    }
+}
