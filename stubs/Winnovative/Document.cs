@@ -43,7 +43,7 @@ namespace Winnovative.WnvHtmlConvert.PdfDocument
         // Draws text whose top-left corner is at (x, y) points from the page's top-left corner.
         internal void Draw(PdfFont font, float x, float y, string text)
         {
-            var escaped = new string(text.Select(c => c < 256 ? c : '?').ToArray()).Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)");
+            var escaped = new string(Encoding.GetEncoding(1252).GetBytes(text).Select(b => (char)b).ToArray()).Replace("\\", "\\\\").Replace("(", "\\(").Replace(")", "\\)");
             Content.AppendFormat(CultureInfo.InvariantCulture, "BT /{0} {1:0.##} Tf {2:0.##} {3:0.##} Td ({4}) Tj ET\n",
                 font.Name, font.Size, x, Document.Size.Height - y - font.Size * 0.8f, escaped);
         }
