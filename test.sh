@@ -24,7 +24,7 @@ stop() {
   [ -z "$started_mariadb" ] || service mariadb stop
 }
 trap stop EXIT
-if ! mariadb-admin ping --silent 2>/dev/null; then
+if ! mariadb-admin ping >/dev/null 2>&1; then
   service mariadb start
   started_mariadb=1
 fi
