@@ -40,7 +40,7 @@ namespace GeneratePDF
             query = query.Replace("&lt;", "<");
             query = query.Replace("&gt;", ">");
             query = query.Replace("&le;", "<=");
-            query = query.Replace("&ge;", "≥");
+            query = query.Replace("&ge;", ">=");
             if (!query.Contains("FLD")) return query;
 
             var dataSetDatos = DBManager.ExecuteQuery(ConnectionString, "SELECT Class_Name, Physical_Name  " +
@@ -129,7 +129,7 @@ namespace GeneratePDF
                     body = body.Replace("<p>[F-BLOQUEMR]</p>", "[F-BLOQUEMR]");
                     iInicial = 0;
                     iInicial = body.IndexOf("[I-BLOQUEMR]");
-                    if (iInicial != 0)
+                    if (iInicial != -1)
                     {
                         for (int j = iInicial; j <= body.Length - 1 && !flagcontinue; j++)
                         {
@@ -251,7 +251,7 @@ namespace GeneratePDF
                     body = body.Replace("<p>[FMSC]</p>", "[FMSC]");
                     iInicial = 0;
                     iInicial = body.IndexOf("[MSC]");
-                    if (iInicial != 0)
+                    if (iInicial != -1)
                     {
                         for (int j = iInicial; j <= body.Length - 1; j++)
                         {

@@ -5,6 +5,7 @@ using System.Runtime;
 using Winnovative.WnvHtmlConvert.PdfDocument;
 using System.Data.SqlClient;
 using System.Globalization;
+using System.Text.RegularExpressions;
 
 namespace GeneratePDF
 {
@@ -54,7 +55,6 @@ namespace GeneratePDF
             htmlString = htmlString.Replace("@SPA_orientation=landscape@", "");
             htmlString = htmlString.Replace("@SPA_pagesize=legal@", "");
             pdfConverter.PdfDocumentOptions.PdfCompressionLevel = Winnovative.WnvHtmlConvert.PdfCompressionLevel.Normal;
-            pdfConverter.PdfDocumentOptions.PdfPageOrientation = Winnovative.WnvHtmlConvert.PDFPageOrientation.Portrait;
             pdfConverter.NavigationTimeout = 400;
             pdfConverter.PdfDocumentOptions.ShowHeader = false;             // set if header is added to generated PDF
             pdfConverter.PdfHeaderOptions.DrawHeaderLine = false;           // indica si la linea se agrega en cabecero
@@ -254,9 +254,9 @@ namespace GeneratePDF
             section = section.Replace("</MSC>", "").Replace("</msc>", "");
             section = section.Replace("[MSC]", "").Replace("[msc]", "");
             section = section.Replace("[FMSC]", "").Replace("[fmsc]", "");
-            // This replaces every occurrence in the text, including inside longer words, not only
-            // whole boolean values.
-            section = section.Replace("True", "Sí").Replace("False", "No");
+            // Only whole words: "TrueType" stays as it is.
+            section = Regex.Replace(section, @"\bTrue\b", "Sí");
+            section = Regex.Replace(section, @"\bFalse\b", "No");
             // The order matters. Each pass works on the text left by the one before, and the
             // database-backed passes need connectionString to reach the database.
             section = AplicaFormatoFechaLarga(connectionString,section);
@@ -325,9 +325,8 @@ namespace GeneratePDF
                 // 29 is the length of all four short-date markers.
                 if ((i + 29) <= str.Length)
                 {
-                    if (str.Substring(i, 29) == InicioFecha) { vInicioPosicion = i; }//VARIABLE INICIO
-                    // The US marker switches the output to month first, and the change carries on
-                    // for the rest of the scan.
+                    if (str.Substring(i, 29) == InicioFecha) { vInicioPosicion = i; Format = "dd/MM/yyyy"; }//VARIABLE INICIO
+                    // The US marker switches the output to month first, the ES marker back to day first.
                     if (str.Substring(i, 29) == InicioFecha2) { vInicioPosicion = i; Format = "MM/dd/yyyy"; }//VARIABLE INICIO
                     //VARIABLE FIN
                     if ((str.Substring(i, 29) == FinFecha) || (str.Substring(i, 29) == FinFecha2))
@@ -364,7 +363,7 @@ namespace GeneratePDF
                 // 27 is the length of all four currency markers.
                 if ((i + 27) <= str.Length)
                 {
-                    if (str.Substring(i, 27) == InicioFecha) { vInicioPosicion = i; }//VARIABLE INICIO
+                    if (str.Substring(i, 27) == InicioFecha) { vInicioPosicion = i; Format = new CultureInfo("es-ES"); }//VARIABLE INICIO
                     if (str.Substring(i, 27) == InicioFecha2) { vInicioPosicion = i; Format = new CultureInfo("en-US"); }//VARIABLE INICIO
                     //VARIABLE FIN
                     if ((str.Substring(i, 27) == FinFecha) || (str.Substring(i, 27) == FinFecha2))
@@ -406,9 +405,8 @@ namespace GeneratePDF
                         vValor = vValor.Replace(FinFecha, "");
                         if (vValor != "")
                         {
-                            // Only the first five characters are sent, an "HH:mm" shape, so a
-                            // value shorter than five characters throws.
-                            vValor = DBManager.RegresaDato(connectionString, "exec spGeneraHoraFormatoLargo '" + vValor.Substring(0, 5).Replace("'", "''") + "'");
+                            // At most the first five characters are sent, an "HH:mm" shape.
+                            vValor = DBManager.RegresaDato(connectionString, "exec spGeneraHoraFormatoLargo '" + vValor.Substring(0, Math.Min(5, vValor.Length)).Replace("'", "''") + "'");
                         }
                         FormC = FormC.Replace(vRetorno, vValor);
                     }

@@ -37,6 +37,10 @@ static class Database
         Run("REPLACE INTO Prueba VALUES (@p0, @p1, NULL, @p2, @p3, @p4)", 1, "Ana O'Neil", 1, 0, 7);
         Run("REPLACE INTO Prueba_Detalle VALUES (@p0, @p1, @p2), (@p3, @p1, @p4)", 1, 1, "Uno", 2, "Dos");
         Run("REPLACE INTO Spartan_Format VALUES (@p0, @p1, @p2, @p3, @p0)", 100, Header, Body, Footer);
+        // Formats 101 and 102 begin with a repeat block.
+        Run("REPLACE INTO Spartan_Format VALUES (@p0, '', @p1, '', 100), (@p2, '', @p3, '', 100)",
+            101, @"<p>[I-BLOQUEMR]</p><p>Concepto <span class=""h-card"" data-fieldpath=""100.112.113"">c</span></p><p>[F-BLOQUEMR]</p>",
+            102, @"[MSC]<span class=""h-card"" data-fieldpath=""100.112.113"">c</span>[FMSC]");
         return ConnectionString;
     });
 

@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using GeneratePDF;
 using Xunit;
 
@@ -22,6 +23,15 @@ public class DocumentTests
         Assert.Contains("<p>Concepto Uno</p><p>Concepto Dos</p>", Html.Value);
         Assert.Contains("<p>Lista Uno, Dos, </p>", Html.Value);
         Assert.DoesNotContain("BLOQUEMR", Html.Value);
+    }
+
+    [Fact]
+    public void RepeatBlocksAtTheStartOfTheBodyAreFilled()
+    {
+        // Run aside, so that a block that is never filled fails the test instead of hanging it.
+        var blocks = Task.Run(() => new[] { GenerateDocument.GenerateHTML(Database.Connection, 101, "1"), GenerateDocument.GenerateHTML(Database.Connection, 102, "1") });
+        Assert.True(blocks.Wait(TimeSpan.FromSeconds(30)));
+        Assert.Equal(new[] { "<p>Concepto Uno</p><p>Concepto Dos</p>", "Uno, Dos, " }, blocks.Result);
     }
 
     [Fact]

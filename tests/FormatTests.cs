@@ -18,9 +18,36 @@ public class FormatTests
     }
 
     [Fact]
+    public void SpanishMarkersAfterUsOnesKeepTheSpanishFormat()
+    {
+        string section = PDFConverter.FormatterSpecialCharacters(Database.Connection,
+            "[INI-FORMATOFECHACORTA-EN-US]2026-12-14[FIN-FORMATOFECHACORTA-EN-US]|[INI-FORMATOFECHACORTA-ES-ES]2026-12-14[FIN-FORMATOFECHACORTA-ES-ES]|" +
+            "[INI-FORMATOCURRENCY-EN-US]1234.5[FIN-FORMATOCURRENCY-EN-US]|[INI-FORMATOCURRENCY-ES-ES]1234.5[FIN-FORMATOCURRENCY-ES-ES]");
+        Assert.Equal("12/14/2026|14/12/2026|$1,234.50|1.234,50 \u20ac", section);
+    }
+
+    [Fact]
+    public void TrueAndFalseAreReplacedAsWholeWordsOnly()
+    {
+        Assert.Equal("S\u00ed, No, TrueType, Falsely", PDFConverter.FormatterSpecialCharacters(Database.Connection, "True, False, TrueType, Falsely"));
+    }
+
+    [Fact]
+    public void ShortTimeIsWrittenInLongForm()
+    {
+        Assert.Equal("09:30:00 AM", PDFConverter.FormatterSpecialCharacters(Database.Connection, "[INI-FORMATOHORALARGA]9:30[FIN-FORMATOHORALARGA]"));
+    }
+
+    [Fact]
     public void FldMarkersTakeTheRecordsValuesQuoted()
     {
         string query = GenerateDocument.replaceFLDParameters(100, "SELECT 1 WHERE FLD[Clave] &lt; 2 AND 'FLD[Nombre]' &lt;&gt; ''", Database.Connection, "1");
         Assert.Equal("SELECT 1 WHERE 1 < 2 AND 'Ana O''Neil' <> ''", query);
+    }
+
+    [Fact]
+    public void GreaterOrEqualEntityBecomesSql()
+    {
+        Assert.Equal("SELECT 2 >= 1", GenerateDocument.replaceFLDParameters(100, "SELECT 2 &ge; 1", Database.Connection, "1"));
     }
 }

@@ -43,6 +43,14 @@ public class PdfTests
     }
 
     [Fact]
+    public void LandscapeMarkerGivesLandscapePages()
+    {
+        var pages = Pages(GenerateDocument.GeneratePDFFromHTML("<p>@SPA_orientation=landscape@Texto</p>"));
+        Assert.Equal("792 612", pages[0].Size);
+        Assert.DoesNotContain("SPA_", pages[0].Content);
+    }
+
+    [Fact]
     public void HeaderAndFooterHeightMarkersAreTakenAndRemoved()
     {
         var pages = Pages(PDFConverter.ConvertHTMLStringToPDF("<p>Cabecero</p>",
