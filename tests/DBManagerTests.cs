@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
@@ -19,9 +20,15 @@ public class DBManagerTests
     {
         var details = DBManager.ExecuteQuery(Database.Connection, "SELECT Concepto FROM Prueba_Detalle WHERE Prueba = 1 ORDER BY Id");
         Assert.Equal(new object[] { "Uno", "Dos" }, details.Tables[0].Rows.Cast<DataRow>().Select(row => row[0]));
-        var parameters = new List<SqlParameter> { new SqlParameter { DbType = DbType.String, Value = "1", ParameterName = "@Clave" } };
-        var record = DBManager.ExecuteQuery(Database.Connection, "SELECT Nombre, Activo FROM Prueba WHERE Clave = @Clave", parameters);
-        Assert.Equal(new object[] { "Ana O'Neil", true }, record.Tables[0].Rows[0].ItemArray);
+        // A string over 4000 characters travels in its long (PLP) form.
+        var parameters = new List<SqlParameter>
+        {
+            new SqlParameter { DbType = DbType.String, Value = "1", ParameterName = "@Clave" },
+            new SqlParameter { DbType = DbType.String, Value = new string('x', 5000), ParameterName = "@Texto" },
+        };
+        var record = DBManager.ExecuteQuery(Database.Connection, "SELECT Nombre, Activo, CAST(-1234.5 AS DECIMAL(18,2)), " +
+            "CAST('2026-12-14 09:30' AS DATETIME), CHAR_LENGTH(@Texto) FROM Prueba WHERE Clave = @Clave", parameters);
+        Assert.Equal(new object[] { "Ana O'Neil", true, -1234.50m, new DateTime(2026, 12, 14, 9, 30, 0), 5000 }, record.Tables[0].Rows[0].ItemArray);
     }
 
     [Fact]
