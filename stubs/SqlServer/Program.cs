@@ -45,7 +45,7 @@ class Session(TcpClient client)
                 else if (type == SqlBatch || type == Rpc) Send(Execute(type, message));
             }
         }
-        catch (Exception e) when (e is IOException || e is EndOfStreamException) { }
+        catch (IOException) { }
         finally { db?.Dispose(); client.Dispose(); }
     }
 
@@ -147,7 +147,7 @@ class Session(TcpClient client)
             } while (reader.NextResult());
             Done(tokens, 0x10, pending ?? Math.Max(0, reader.RecordsAffected));
         }
-        catch (Exception e) when (e is MySqlException || e is NotSupportedException)
+        catch (Exception e)
         {
             tokens = new BinaryWriter(new MemoryStream());
             Error(tokens, e is MySqlException m ? m.Number : 50000, e.Message);
