@@ -26,12 +26,12 @@ public class DocumentTests
     }
 
     [Fact]
-    public void RepeatBlocksAtTheStartOfTheBodyAreFilled()
+    public async Task RepeatBlocksAtTheStartOfTheBodyAreFilled()
     {
         // Run aside, so that a block that is never filled fails the test instead of hanging it.
         var blocks = Task.Run(() => new[] { GenerateDocument.GenerateHTML(Database.Connection, 101, "1"), GenerateDocument.GenerateHTML(Database.Connection, 102, "1") });
-        Assert.True(blocks.Wait(TimeSpan.FromSeconds(30)));
-        Assert.Equal(new[] { "<p>Concepto Uno</p><p>Concepto Dos</p>", "Uno, Dos, " }, blocks.Result);
+        Assert.Same(blocks, await Task.WhenAny(blocks, Task.Delay(TimeSpan.FromSeconds(30))));
+        Assert.Equal(new[] { "<p>Concepto Uno</p><p>Concepto Dos</p>", "Uno, Dos, " }, await blocks);
     }
 
     [Fact]
