@@ -88,7 +88,7 @@ namespace Winnovative.WnvHtmlConvert
 
     public class HtmlElementMapping
     {
-        public string HtmlElementText { get; internal set; }
+        public string HtmlElementText { get; internal set; } = "";
         public List<HtmlElementPdfRectangle> PdfRectangles { get; } = new List<HtmlElementPdfRectangle>();
     }
 
@@ -135,11 +135,12 @@ namespace Winnovative.WnvHtmlConvert
             mapping.Clear();
             var lines = Layout(html, width, size.Height - o.TopMargin - o.BottomMargin - header - footer, HtmlElementsMappingOptions.HtmlTagNames, mapping);
             int pageCount = lines.Count == 0 ? 1 : lines.Max(l => l.Page) + 1;
+            var linesByPage = lines.ToLookup(l => l.Page);
             for (int i = 0; i < pageCount; i++)
             {
                 var page = new PdfPage(doc);
                 doc.Pages.Add(page);
-                foreach (var line in lines.Where(l => l.Page == i)) page.AddElement(new TextElement(0, line.Y, line.Text, doc.DefaultFont));
+                foreach (var line in linesByPage[i]) page.AddElement(new TextElement(0, line.Y, line.Text, doc.DefaultFont));
                 if (o.ShowHeader)
                 {
                     DrawArea(page, PdfHeaderOptions.HtmlToPdfArea, o.LeftMargin, o.TopMargin, width, header);
@@ -160,7 +161,7 @@ namespace Winnovative.WnvHtmlConvert
 
         class Line { public int Page; public float Y; public string Text; }
 
-        class OpenElement { public string Tag; public HtmlElementMapping Mapping; public StringBuilder Text = new StringBuilder(); }
+        class OpenElement { public string Tag; public HtmlElementMapping Mapping; }
 
         static readonly Regex Hidden = new Regex(@"<(head|script|style)\b[^>]*>.*?</\1\s*>|<!--.*?-->", RegexOptions.Singleline | RegexOptions.IgnoreCase);
         static readonly Regex Tokens = new Regex(@"<(/?)([a-zA-Z][a-zA-Z0-9]*)[^>]*>|[^<]+|<", RegexOptions.Singleline);
@@ -220,8 +221,7 @@ namespace Winnovative.WnvHtmlConvert
                     {
                         if (element.Mapping.PdfRectangles.Count == 0)
                             element.Mapping.PdfRectangles.Add(new HtmlElementPdfRectangle { PageIndex = page, Rectangle = new RectangleF(x, y, wordWidth, LineHeight) });
-                        element.Text.Append(space && element.Text.Length > 0 ? " " : "").Append(word.Value);
-                        element.Mapping.HtmlElementText = element.Text.ToString();
+                        element.Mapping.HtmlElementText += (space && element.Mapping.HtmlElementText != "" ? " " : "") + word.Value;
                     }
                     line.Append(word.Value);
                     x += wordWidth;
