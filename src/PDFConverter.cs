@@ -22,7 +22,7 @@ namespace GeneratePDF
             pdfConverter.LicenseKey = "YOUR_LICENSE_KEY";
             if (body.Contains("@SPA_pagesize=legal@"))
             {
-                pdfConverter.PdfDocumentOptions.PdfPageSize = Winnovative.WnvHtmlConvert.PdfPageSize.A4;
+                pdfConverter.PdfDocumentOptions.PdfPageSize = Winnovative.WnvHtmlConvert.PdfPageSize.Custom;
                 // 612 by 1008 points is 8.5 by 14 inches, legal size. The custom size carries the
                 // real dimensions here.
                 pdfConverter.PdfDocumentOptions.CustomPdfPageSize = new Size(612, 1008);
@@ -108,9 +108,9 @@ namespace GeneratePDF
 
             pdfConverter.HtmlElementsMappingOptions.HtmlTagNames = new string[] { "LABEL" };
             Winnovative.WnvHtmlConvert.HtmlElementMappingsCollection mappingResult = pdfConverter.HtmlElementsMappingOptions.HtmlElementsMappingResult;
-            // The placeholder label is swapped for two non-breaking spaces, which keep a little
-            // room where the number is drawn.
-            htmlString = htmlString.Replace("<label id='npag'>@@@@Numero_Pagina@@@@</label>", "&nbsp;&nbsp;");
+            // The placeholder label's text is swapped for two non-breaking spaces, which keep a
+            // little room where the number is drawn; the label stays, so that it is mapped.
+            htmlString = htmlString.Replace("<label id='npag'>@@@@Numero_Pagina@@@@</label>", "<label id='npag'>&nbsp;&nbsp;</label>");
             Winnovative.WnvHtmlConvert.PdfDocument.Document pdfDocumentP;
             if (head.Length > 0)
             {
@@ -126,9 +126,9 @@ namespace GeneratePDF
                 // Iterate the mapping result items
                 foreach (Winnovative.WnvHtmlConvert.HtmlElementPdfRectangle htmlElementPdfRectangle in mappingResultItem.PdfRectangles)
                 {
-                    // Only labels whose text is exactly the placeholder get a number. PageIndex is
+                    // Only the placeholder's label, by its id, gets a number. PageIndex is
                     // zero-based, so page one prints "1".
-                    if (mappingResultItem.HtmlElementText == "@@@@Numero_Pagina@@@@")
+                    if (mappingResultItem.HtmlElementId == "npag")
                     {
                         PdfPage page = pdfDocumentP.Pages[htmlElementPdfRectangle.PageIndex];
                         RectangleF r = htmlElementPdfRectangle.Rectangle;

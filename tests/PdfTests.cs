@@ -33,20 +33,20 @@ public class PdfTests
     }
 
     [Fact]
-    public void LegalMarkerGivesLegalPagesAndLetterOtherwise()
+    public void LegalMarkerGivesLegalPagesAndA4Otherwise()
     {
         var legal = Pages(GenerateDocument.GeneratePDFFromHTML("<p>@SPA_pagesize=legal@Texto</p>"));
         Assert.Equal("612 1008", legal[0].Size);
         Assert.Contains("(Texto) Tj", legal[0].Content);
         Assert.DoesNotContain("SPA_", legal[0].Content);
-        Assert.Equal("612 792", Pages(GenerateDocument.GeneratePDFFromHTML("<p>Texto</p>"))[0].Size);
+        Assert.Equal("595 842", Pages(GenerateDocument.GeneratePDFFromHTML("<p>Texto</p>"))[0].Size);
     }
 
     [Fact]
     public void LandscapeMarkerGivesLandscapePages()
     {
         var pages = Pages(GenerateDocument.GeneratePDFFromHTML("<p>@SPA_orientation=landscape@Texto</p>"));
-        Assert.Equal("792 612", pages[0].Size);
+        Assert.Equal("842 595", pages[0].Size);
         Assert.DoesNotContain("SPA_", pages[0].Content);
     }
 
@@ -60,7 +60,7 @@ public class PdfTests
         // Text is drawn 8 points below its top: the body starts under the 5-point margin and the
         // 100-point header, and the 30-point footer ends at the bottom margin.
         Assert.Contains("Td (Cabecero) Tj", content);
-        Assert.Contains(" 679 Td (Cuerpo) Tj", content);
+        Assert.Contains(" 729 Td (Cuerpo) Tj", content);
         Assert.Contains(" 27 Td (Pie) Tj", content);
     }
 
@@ -74,5 +74,13 @@ public class PdfTests
             Assert.Matches(@"/F2 8 Tf [\d.]+ [\d.]+ Td \(" + (i + 1) + @"\) Tj", pages[i].Content);
             Assert.DoesNotContain("Numero_Pagina", pages[i].Content);
         }
+    }
+
+    [Fact]
+    public void PageNumberMarkerInTheBodyIsNumbered()
+    {
+        string content = Pages(PDFConverter.ConvertHTMLStringToPDF("", "<p>Hoja @@@@Numero_Pagina@@@@</p>", ""))[0].Content;
+        Assert.Matches(@"/F2 8 Tf [\d.]+ [\d.]+ Td \(1\) Tj", content);
+        Assert.DoesNotContain("Numero_Pagina", content);
     }
 }

@@ -15,7 +15,7 @@ using Winnovative.WnvHtmlConvert.PdfDocument;
 
 namespace Winnovative.WnvHtmlConvert
 {
-    public enum PdfPageSize { A4 }
+    public enum PdfPageSize { A4, Custom }
     public enum PDFPageOrientation { Portrait, Landscape }
     public enum PdfCompressionLevel { Normal }
 
@@ -88,6 +88,7 @@ namespace Winnovative.WnvHtmlConvert
 
     public class HtmlElementMapping
     {
+        public string HtmlElementId { get; internal set; } = "";
         public string HtmlElementText { get; internal set; } = "";
         public List<HtmlElementPdfRectangle> PdfRectangles { get; } = new List<HtmlElementPdfRectangle>();
     }
@@ -125,7 +126,7 @@ namespace Winnovative.WnvHtmlConvert
         public Document GetPdfDocumentObjectFromHtmlString(string html, string baseUrl)
         {
             var o = PdfDocumentOptions;
-            SizeF size = o.CustomPdfPageSize.IsEmpty ? new SizeF(595, 842) : (SizeF)o.CustomPdfPageSize;
+            SizeF size = o.PdfPageSize == PdfPageSize.Custom ? (SizeF)o.CustomPdfPageSize : new SizeF(595, 842);
             if (o.PdfPageOrientation == PDFPageOrientation.Landscape) size = new SizeF(size.Height, size.Width);
             float width = size.Width - o.LeftMargin - o.RightMargin;
             float header = o.ShowHeader ? PdfHeaderOptions.HeaderHeight : 0;
@@ -197,7 +198,7 @@ namespace Winnovative.WnvHtmlConvert
                     {
                         if (!closing)
                         {
-                            var element = new OpenElement { Tag = tag, Mapping = new HtmlElementMapping() };
+                            var element = new OpenElement { Tag = tag, Mapping = new HtmlElementMapping { HtmlElementId = Regex.Match(token.Value, @"\bid\s*=\s*['""]([^'""]*)").Groups[1].Value } };
                             open.Add(element);
                             mapping.Add(element.Mapping);
                         }
