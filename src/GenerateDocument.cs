@@ -125,6 +125,7 @@ namespace GeneratePDF
                 {
                     flagcontinue = false;
                     string value = "";
+                    body = Regex.Replace(body, @"\[[IF]-BLOQUEMR\]", m => m.Value.ToUpper(), RegexOptions.IgnoreCase);
                     body = body.Replace("<p>[I-BLOQUEMR]</p>", "[I-BLOQUEMR]");
                     body = body.Replace("<p>[F-BLOQUEMR]</p>", "[F-BLOQUEMR]");
                     iInicial = 0;
@@ -181,7 +182,6 @@ namespace GeneratePDF
 
                                     path = rgxPath.Match(validateDataPath).Value.Replace("data-fieldpath=", "").Replace("\"", "");
                                     dataFileBMS5 = u5[path].ToString();
-                                    replaceWith = replaceWith.Replace(validateDataPath, ReplacePropertyBags(validateDataPath, dataFileBMS5));
                                     bms5 += dataFileBMS5;
 
                                     // validacion de dato de archivo
@@ -202,6 +202,7 @@ namespace GeneratePDF
                                                     parameters = new List<SqlParameter>();
                                                     parameters.Add(new SqlParameter { DbType = DbType.Int32, Value = file_Id, ParameterName = "@File_Id" });
                                                     var dataFileInfo = DBManager.GetFromSP(ConnectionString, "sp_GetSpartan_File", parameters);
+                                                    dataFileinBody = "";
                                                     if (dataFileInfo.Tables.Count > 0 && dataFileInfo.Tables[0].Rows.Count > 0)
                                                     {
                                                         dataFileinBody = ImgDirectory + nameColum + "/" + dataFileInfo.Tables[0].Rows[0]["Description"].ToString();
@@ -209,7 +210,7 @@ namespace GeneratePDF
                                                     string img = "<img src = '" + dataFileinBody + "' height = '115' width = '115' >";
                                                     if (replaceWith != "")
                                                     {
-                                                        replaceWith = replaceWith.Replace(nameColum, img);
+                                                        dataFileBMS5 = img;
                                                     }
 
                                                 }
@@ -218,6 +219,7 @@ namespace GeneratePDF
 
                                         }
                                     }
+                                    replaceWith = replaceWith.Replace(validateDataPath, ReplacePropertyBags(validateDataPath, dataFileBMS5));
                                 }                                
                                 value += replaceWith;
                                 sbodyBMS5.Add(bms5);    
@@ -238,6 +240,7 @@ namespace GeneratePDF
                     foreach (Match match in rgSpamsSQL.Matches(fielBms5))
                     {
                         var toReplace = rgDataQuery.Match(match.Value).Value.Replace("data-query=", "").Replace("\"", "");
+                        toReplace = replaceFLDParameters(idObject, toReplace, ConnectionString, RecordId);
                         var valor = DBManager.RegresaDato(ConnectionString, "sp_ExecuteQuery '" + toReplace.Replace("'", "''") + "'");
                         fielBms5 = fielBms5.Replace(match.Value, ReplacePropertyBags(match.Value, valor));
                     }
@@ -247,6 +250,7 @@ namespace GeneratePDF
                 while (body.ToUpper().Contains("[MSC]"))
                 {
                     string value = "";
+                    body = Regex.Replace(body, @"\[F?MSC\]", m => m.Value.ToUpper(), RegexOptions.IgnoreCase);
                     body = body.Replace("<p>[MSC]</p>", "[MSC]");
                     body = body.Replace("<p>[FMSC]</p>", "[FMSC]");
                     iInicial = 0;
@@ -278,7 +282,7 @@ namespace GeneratePDF
                             classId = path.Split('.')[0];
                             fielBms5Attributes += path + ",";
                         }
-                        fielBms5Attributes = fielBms5Attributes.Remove(fielBms5Attributes.Length - 1);
+                        fielBms5Attributes = fielBms5Attributes != string.Empty ? fielBms5Attributes.Remove(fielBms5Attributes.Length - 1) : fielBms5Attributes;
 
                         parameters = new List<SqlParameter>();
                         parameters.Add(new SqlParameter { DbType = DbType.String, Value = RecordId, ParameterName = "@Clave" });
@@ -363,7 +367,7 @@ namespace GeneratePDF
                 {
                     var toReplace = rgDataQuery.Match(match.Value).Value.Replace("data-query=", "").Replace("\"", "");
                     toReplace = replaceFLDParameters(idObject, toReplace, ConnectionString, RecordId);
-                    var dataSetTable = DBManager.ExecuteQuery(ConnectionString, toReplace.Replace("'", "''"));
+                    var dataSetTable = DBManager.ExecuteQuery(ConnectionString, toReplace);
                     var resultSet = rgSpamsTemplateSQLTable.Matches(match.Value);
                     if (resultSet.Count > 0)
                     {
@@ -400,7 +404,7 @@ namespace GeneratePDF
                 {
                     var toReplaceRoute = match.Value;
                     var toReplace = rgSpamsImgSrc.Match(match.Value).Value.Replace("src=", "").Replace("\"", "");
-                    var uri = new Uri(toReplace);
+                    var uri = new Uri(toReplace, UriKind.RelativeOrAbsolute);
                     var pathWithoutHost = rgSpamsFileName.Match(toReplace).Value.Replace("fileName=", "").Replace("&", "");
                     if (baseUrl != string.Empty)
                     {
@@ -443,6 +447,7 @@ namespace GeneratePDF
                                 parameters = new List<SqlParameter>();
                                 parameters.Add(new SqlParameter { DbType = DbType.Int32, Value = file_Id, ParameterName = "@File_Id" });
                                 var dataFileInfo = DBManager.GetFromSP(ConnectionString, "sp_GetSpartan_File", parameters);
+                                dataFileinBody = "";
                                 if (dataFileInfo.Tables.Count > 0 && dataFileInfo.Tables[0].Rows.Count > 0)
                                 {
                                     dataFileinBody = ImgDirectory + valor + "/" + dataFileInfo.Tables[0].Rows[0]["Description"].ToString();

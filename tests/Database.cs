@@ -17,7 +17,7 @@ static class Database
 <p>Foto <span class=""h-card"" data-fieldpath=""100.106"">f</span></p>
 <p>[I-BLOQUEMR]</p><p>Concepto <span class=""h-card"" data-fieldpath=""100.112.113"">c</span></p><p>[F-BLOQUEMR]</p>
 <p>Lista [MSC]<span class=""h-card"" data-fieldpath=""100.112.113"">c</span>[FMSC]</p>
-<div class=""h-card sqlTable"" data-query=""SELECT Concepto FROM Prueba_Detalle WHERE Prueba = FLD[Clave] ORDER BY Id""><!--INISQLTABLE--><table><!--INIREPEAT--><tr><td>FLD[Concepto]</td></tr><!--ENDREPEAT--></table><!--ENDSQLTABLE--></div>
+<div class=""h-card sqlTable"" data-query=""SELECT Concepto FROM Prueba_Detalle WHERE Prueba = FLD[Clave] AND Concepto <> 'FLD[Nombre]' ORDER BY Id""><!--INISQLTABLE--><table><!--INIREPEAT--><tr><td>FLD[Concepto]</td></tr><!--ENDREPEAT--></table><!--ENDSQLTABLE--></div>
 <p>Total <span class=""h-card sql"" data-query=""SELECT COUNT(*) FROM Prueba_Detalle WHERE Prueba = FLD[Clave]"">t</span></p>";
 
     static readonly Lazy<string> connection = new Lazy<string>(() =>
@@ -37,10 +37,12 @@ static class Database
         Run("REPLACE INTO Prueba VALUES (@p0, @p1, NULL, @p2, @p3, @p4)", 1, "Ana O'Neil", 1, 0, 7);
         Run("REPLACE INTO Prueba_Detalle VALUES (@p0, @p1, @p2), (@p3, @p1, @p4)", 1, 1, "Uno", 2, "Dos");
         Run("REPLACE INTO Spartan_Format VALUES (@p0, @p1, @p2, @p3, @p0)", 100, Header, Body, Footer);
-        // Formats 101 and 102 begin with a repeat block.
-        Run("REPLACE INTO Spartan_Format VALUES (@p0, '', @p1, '', 100), (@p2, '', @p3, '', 100)",
-            101, @"<p>[I-BLOQUEMR]</p><p>Concepto <span class=""h-card"" data-fieldpath=""100.112.113"">c</span></p><p>[F-BLOQUEMR]</p>",
-            102, @"[MSC]<span class=""h-card"" data-fieldpath=""100.112.113"">c</span>[FMSC]");
+        // Formats 101 and 102 begin with a repeat block whose markers are in lower case; format 103
+        // holds a file in a repeat block and a template image.
+        Run("REPLACE INTO Spartan_Format VALUES (@p0, '', @p1, '', 100), (@p2, '', @p3, '', 100), (@p4, '', @p5, '', 100)",
+            101, @"<p>[i-bloquemr]</p><p>Concepto <span class=""h-card"" data-fieldpath=""100.112.113"">c</span> de <span class=""h-card sql"" data-query=""SELECT COUNT(*) FROM Prueba_Detalle WHERE Prueba = FLD[Clave]"">t</span></p><p>[f-bloquemr]</p>",
+            102, @"[msc]<span class=""h-card"" data-fieldpath=""100.112.113"">c</span>[fmsc]",
+            103, @"<p>[I-BLOQUEMR]</p><p>Foto <span class=""h-card"" data-fieldpath=""100.106"">f</span> de 1977</p><p>[F-BLOQUEMR]</p><p><img alt="""" src=""logo.png""></p>");
         return ConnectionString;
     });
 

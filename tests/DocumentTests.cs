@@ -26,12 +26,19 @@ public class DocumentTests
     }
 
     [Fact]
-    public async Task RepeatBlocksAtTheStartOfTheBodyAreFilled()
+    public async Task RepeatBlocksAtTheStartOfTheBodyInLowerCaseAreFilled()
     {
         // Run aside, so that a block that is never filled fails the test instead of hanging it.
         var blocks = Task.Run(() => new[] { GenerateDocument.GenerateHTML(Database.Connection, 101, "1"), GenerateDocument.GenerateHTML(Database.Connection, 102, "1") });
         Assert.Same(blocks, await Task.WhenAny(blocks, Task.Delay(TimeSpan.FromSeconds(30))));
-        Assert.Equal(new[] { "<p>Concepto Uno</p><p>Concepto Dos</p>", "Uno, Dos, " }, await blocks);
+        Assert.Equal(new[] { "<p>Concepto Uno de 2</p><p>Concepto Dos de 2</p>", "Uno, Dos, " }, await blocks);
+    }
+
+    [Fact]
+    public void FileInARepeatBlockAndTemplateImageKeepTheirPlace()
+    {
+        Assert.Equal("<p>Foto <img src = 'imgs/7/foto.png' height = '115' width = '115' > de 1977</p><p><img alt=\"\" src=\"logo.png\"></p>",
+            GenerateDocument.GenerateHTML(Database.Connection, 103, "1", "imgs/"));
     }
 
     [Fact]
