@@ -11,10 +11,10 @@ namespace GeneratePDF
         {
             DataSet resultDataSet = new DataSet();
 
-            using (SqlConnection testConnection = new SqlConnection(connString))
+            using (SqlConnection connection = new SqlConnection(connString))
             {
 
-                using (SqlCommand cmd = new SqlCommand(spName, testConnection))
+                using (SqlCommand cmd = new SqlCommand(spName, connection))
                 {
                     cmd.CommandType = CommandType.StoredProcedure;
                     cmd.CommandTimeout = 360000;
@@ -22,7 +22,7 @@ namespace GeneratePDF
                     {
                         cmd.Parameters.Add(parameter);
                     }
-                    testConnection.Open();
+                    connection.Open();
                     using (SqlDataAdapter sda = new SqlDataAdapter(cmd))
                     {
                         sda.Fill(resultDataSet);
@@ -45,14 +45,14 @@ namespace GeneratePDF
         {
             DataSet resultDataSet = new DataSet();
 
-            using (SqlConnection testConnection = new SqlConnection(connString))
+            using (SqlConnection connection = new SqlConnection(connString))
             {
 
-                using (SqlCommand cmd = new SqlCommand(query, testConnection))
+                using (SqlCommand cmd = new SqlCommand(query, connection))
                 {
                     cmd.CommandType = CommandType.Text;
                     cmd.CommandTimeout = 360000;
-                    testConnection.Open();
+                    connection.Open();
                     using (SqlDataAdapter sda = new SqlDataAdapter(cmd))
                     {
                         sda.Fill(resultDataSet);
@@ -74,10 +74,10 @@ namespace GeneratePDF
         {
             DataSet resultDataSet = new DataSet();
 
-            using (SqlConnection testConnection = new SqlConnection(connString))
+            using (SqlConnection connection = new SqlConnection(connString))
             {
 
-                using (SqlCommand cmd = new SqlCommand(query, testConnection))
+                using (SqlCommand cmd = new SqlCommand(query, connection))
                 {
                     cmd.CommandType = CommandType.Text;
                     cmd.CommandTimeout = 360000;
@@ -85,7 +85,7 @@ namespace GeneratePDF
                     {
                         cmd.Parameters.Add(parameter);
                     }
-                    testConnection.Open();
+                    connection.Open();
                     using (SqlDataAdapter sda = new SqlDataAdapter(cmd))
                     {
                         sda.Fill(resultDataSet);
@@ -100,14 +100,14 @@ namespace GeneratePDF
         {
             DataSet resultDataSet = new DataSet();
 
-            using (SqlConnection testConnection = new SqlConnection(connString))
+            using (SqlConnection connection = new SqlConnection(connString))
             {
 
-                using (SqlCommand cmd = new SqlCommand(sp, testConnection))
+                using (SqlCommand cmd = new SqlCommand(sp, connection))
                 {
                     cmd.CommandType = CommandType.Text;
                     cmd.CommandTimeout = 360000;
-                    testConnection.Open();
+                    connection.Open();
                     using (SqlDataAdapter sda = new SqlDataAdapter(cmd))
                     {
                         sda.Fill(resultDataSet);
