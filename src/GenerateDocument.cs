@@ -53,7 +53,7 @@ namespace GeneratePDF
             var row = dataSetDatos2.Tables[0].Rows[0];
             foreach (DataColumn dc in row.Table.Columns)
             {
-                query = query.Replace("FLD[" + dc.ColumnName.ToString() + "]", row[dc.ColumnName].ToString().Replace("'", "''"));
+                query = query.Replace("FLD[" + dc.ColumnName + "]", row[dc.ColumnName].ToString().Replace("'", "''"));
             }
 
 
@@ -71,13 +71,13 @@ namespace GeneratePDF
                 /* GET FORMAT FROM SQL */
                 var parameters = new List<SqlParameter>();
                 parameters.Add(new SqlParameter { DbType = DbType.Int32, Value = idFormat, ParameterName = "@Format" });
-                var dataSetWorkFlows = DBManager.GetFromSP(ConnectionString, "Sp_GetFormatById", parameters);
+                var dataSetFormat = DBManager.GetFromSP(ConnectionString, "Sp_GetFormatById", parameters);
 
 
-                header = dataSetWorkFlows.Tables[0].Rows[0]["Header"].ToString();
-                body = dataSetWorkFlows.Tables[0].Rows[0]["Body"].ToString();
-                footer = dataSetWorkFlows.Tables[0].Rows[0]["Footer"].ToString();
-                int idObject = Convert.ToInt32(dataSetWorkFlows.Tables[0].Rows[0]["Object"]);
+                header = dataSetFormat.Tables[0].Rows[0]["Header"].ToString();
+                body = dataSetFormat.Tables[0].Rows[0]["Body"].ToString();
+                footer = dataSetFormat.Tables[0].Rows[0]["Footer"].ToString();
+                int idObject = Convert.ToInt32(dataSetFormat.Tables[0].Rows[0]["Object"]);
 
 
                 string dataFieldPathsRegEx = @"data-fieldpath=""(.*?)""";
@@ -92,16 +92,16 @@ namespace GeneratePDF
                 string classId = "";
                 string dataFileinBody = "";
                 Regex rgSpans = new Regex(spanBusinessCardRegEx);
-                Regex rgSpamsSQL = new Regex(spanBusinessCardSQLRegEx);
+                Regex rgSpansSQL = new Regex(spanBusinessCardSQLRegEx);
                 Regex rgSpansDivSQL = new Regex(divBusinessCardSQLTableRegEx);
-                Regex rgSpamsTemplateSQLTable = new Regex(spanBusinessCardTemplateSQLTableRegEx);
-                Regex rgSpamsTemplateRepeat = new Regex(spanBusinessCardTemplateRepeatRegEx);
+                Regex rgTemplateSQLTable = new Regex(spanBusinessCardTemplateSQLTableRegEx);
+                Regex rgTemplateRepeat = new Regex(spanBusinessCardTemplateRepeatRegEx);
 
 
                 string imgRegEx = @"<img alt="""" (.*?)>";
-                Regex rgSpamsImg = new Regex(imgRegEx);
+                Regex rgImg = new Regex(imgRegEx);
                 string imgSrc = @"src=""(.*?)""";
-                Regex rgSpamsImgSrc = new Regex(imgSrc);
+                Regex rgImgSrc = new Regex(imgSrc);
 
                 string dataQueryRegEx = @"data-query=""(.*?)""";
                 Regex rgDataQuery = new Regex(dataQueryRegEx);
@@ -114,8 +114,8 @@ namespace GeneratePDF
                 int iInicial = 0;
                 int iFinal = 0;
 
-                string fielBms5 = "";
-                string fielBms5Attributes = "";
+                string blockText = "";
+                string blockFields = "";
                 string[] attribute = null;
                 bool flagcontinue = false;
                             
@@ -128,7 +128,6 @@ namespace GeneratePDF
                     body = Regex.Replace(body, @"\[[IF]-BLOQUEMR\]", m => m.Value.ToUpper(), RegexOptions.IgnoreCase);
                     body = body.Replace("<p>[I-BLOQUEMR]</p>", "[I-BLOQUEMR]");
                     body = body.Replace("<p>[F-BLOQUEMR]</p>", "[F-BLOQUEMR]");
-                    iInicial = 0;
                     iInicial = body.IndexOf("[I-BLOQUEMR]");
                     if (iInicial != -1)
                     {
@@ -141,76 +140,70 @@ namespace GeneratePDF
                                 flagcontinue = true;
                             }
                         }
-                        fielBms5 = "";
-                        fielBms5 = body.Substring(iInicial, ((iFinal - iInicial) + 12));
+                        blockText = body.Substring(iInicial, ((iFinal - iInicial) + 12));
 
                         //recorremos si tiene repetidos y los cambiamos a como deberia 
-                        List<string> spansReapeat = new List<string>();
+                        List<string> spansRepeat = new List<string>();
 
                         string replaceWith = "";
-                        fielBms5Attributes = "";
+                        blockFields = "";
 
-                        foreach (Match dataPath in rgSpans.Matches(fielBms5))
+                        foreach (Match dataPath in rgSpans.Matches(blockText))
                         {
-                            spansReapeat.Add(dataPath.Value);
+                            spansRepeat.Add(dataPath.Value);
 
                             path = rgxPath.Match(dataPath.Value).Value.Replace("data-fieldpath=", "").Replace("\"", "");
                             classId = path.Split('.')[0];
-                            fielBms5Attributes += path + ",";
+                            blockFields += path + ",";
                         }
-                        fielBms5Attributes = fielBms5Attributes != string.Empty ? fielBms5Attributes.Remove(fielBms5Attributes.Length - 1) : fielBms5Attributes;
+                        blockFields = blockFields != string.Empty ? blockFields.Remove(blockFields.Length - 1) : blockFields;
 
-                        string dataFileBMS5 = "";
-                        List<string> sbodyBMS5 = new List<string>();
-                        string bms5 = "";
+                        string blockValue = "";
                         parameters = new List<SqlParameter>();
                         parameters.Add(new SqlParameter { DbType = DbType.String, Value = RecordId, ParameterName = "@Clave" });
                         parameters.Add(new SqlParameter { DbType = DbType.Int32, Value = idFormat, ParameterName = "@FormatId" });
-                        parameters.Add(new SqlParameter { DbType = DbType.String, Value = fielBms5Attributes, ParameterName = "@fields" });
+                        parameters.Add(new SqlParameter { DbType = DbType.String, Value = blockFields, ParameterName = "@fields" });
                         parameters.Add(new SqlParameter { DbType = DbType.String, Value = classId, ParameterName = "@principalClassId" });
-                        var dataSetWorkFlowsBMS5 = DBManager.GetFromSP(ConnectionString, "Sp_GetValuesForFormatByFields", parameters);
+                        var dataSetBlockValues = DBManager.GetFromSP(ConnectionString, "Sp_GetValuesForFormatByFields", parameters);
 
-                        if (dataSetWorkFlowsBMS5.Tables.Count > 0)
+                        if (dataSetBlockValues.Tables.Count > 0)
                         {
-                            foreach (DataRow u5 in dataSetWorkFlowsBMS5.Tables[0].Rows)
+                            foreach (DataRow row in dataSetBlockValues.Tables[0].Rows)
                             {
-                                bms5 = "";
-
-                                replaceWith = fielBms5.Replace("[F-BLOQUEMR]", "").Replace("[I-BLOQUEMR]", "");
-                                foreach (var validateDataPath in spansReapeat)
+                                replaceWith = blockText.Replace("[F-BLOQUEMR]", "").Replace("[I-BLOQUEMR]", "");
+                                foreach (var validateDataPath in spansRepeat)
                                 {
 
                                     path = rgxPath.Match(validateDataPath).Value.Replace("data-fieldpath=", "").Replace("\"", "");
-                                    dataFileBMS5 = u5[path].ToString();
-                                    bms5 += dataFileBMS5;
+                                    blockValue = row[path].ToString();
 
                                     // validacion de dato de archivo
-                                    foreach (DataColumn column in dataSetWorkFlowsBMS5.Tables[0].Columns)
+                                    foreach (DataColumn column in dataSetBlockValues.Tables[0].Columns)
                                     {
                                         if (column.ToString() == path)
                                         {
-                                            string nameColum = u5[column].ToString();
-                                            if (nameColum != string.Empty)
+                                            string columnValue = row[column].ToString();
+                                            if (columnValue != string.Empty)
                                             {
                                                 attribute = column.ColumnName.Split('.');
                                                 parameters = new List<SqlParameter>();
                                                 parameters.Add(new SqlParameter { DbType = DbType.Int32, Value = attribute[attribute.Length - 1], ParameterName = "@AttributeId" });
-                                                var dataSpartanMatadata = DBManager.GetFromSP(ConnectionString, "sp_GetSpartan_Metadata", parameters);
-                                                if (dataSpartanMatadata.Tables.Count > 0 && dataSpartanMatadata.Tables[0].Rows.Count > 0 && dataSpartanMatadata.Tables[0].Rows[0]["Attribute_Type"].ToString() == "7")
+                                                var dataSpartanMetadata = DBManager.GetFromSP(ConnectionString, "sp_GetSpartan_Metadata", parameters);
+                                                if (dataSpartanMetadata.Tables.Count > 0 && dataSpartanMetadata.Tables[0].Rows.Count > 0 && dataSpartanMetadata.Tables[0].Rows[0]["Attribute_Type"].ToString() == "7")
                                                 {
-                                                    int file_Id = Convert.ToInt32(nameColum);
+                                                    int file_Id = Convert.ToInt32(columnValue);
                                                     parameters = new List<SqlParameter>();
                                                     parameters.Add(new SqlParameter { DbType = DbType.Int32, Value = file_Id, ParameterName = "@File_Id" });
                                                     var dataFileInfo = DBManager.GetFromSP(ConnectionString, "sp_GetSpartan_File", parameters);
                                                     dataFileinBody = "";
                                                     if (dataFileInfo.Tables.Count > 0 && dataFileInfo.Tables[0].Rows.Count > 0)
                                                     {
-                                                        dataFileinBody = ImgDirectory + nameColum + "/" + dataFileInfo.Tables[0].Rows[0]["Description"].ToString();
+                                                        dataFileinBody = ImgDirectory + columnValue + "/" + dataFileInfo.Tables[0].Rows[0]["Description"].ToString();
                                                     }
                                                     string img = "<img src = '" + dataFileinBody + "' height = '115' width = '115' >";
                                                     if (replaceWith != "")
                                                     {
-                                                        dataFileBMS5 = img;
+                                                        blockValue = img;
                                                     }
 
                                                 }
@@ -219,30 +212,29 @@ namespace GeneratePDF
 
                                         }
                                     }
-                                    replaceWith = replaceWith.Replace(validateDataPath, ReplacePropertyBags(validateDataPath, dataFileBMS5));
+                                    replaceWith = replaceWith.Replace(validateDataPath, ReplacePropertyBags(validateDataPath, blockValue));
                                 }                                
                                 value += replaceWith;
-                                sbodyBMS5.Add(bms5);    
                             }
                         }
 
                         if (value.Trim() != string.Empty)
                         {
-                            body = body.Replace(fielBms5, value);
+                            body = body.Replace(blockText, value);
                         }
                         else
                         {
-                            body = body.Replace(fielBms5, fielBms5.Replace("[F-BLOQUEMR]", "").Replace("[I-BLOQUEMR]", ""));
+                            body = body.Replace(blockText, blockText.Replace("[F-BLOQUEMR]", "").Replace("[I-BLOQUEMR]", ""));
                         }
                     }
 
                     //revalidacion y cambio campos SQL
-                    foreach (Match match in rgSpamsSQL.Matches(fielBms5))
+                    foreach (Match match in rgSpansSQL.Matches(blockText))
                     {
                         var toReplace = rgDataQuery.Match(match.Value).Value.Replace("data-query=", "").Replace("\"", "");
                         toReplace = replaceFLDParameters(idObject, toReplace, ConnectionString, RecordId);
                         var valor = DBManager.RegresaDato(ConnectionString, "sp_ExecuteQuery '" + toReplace.Replace("'", "''") + "'");
-                        fielBms5 = fielBms5.Replace(match.Value, ReplacePropertyBags(match.Value, valor));
+                        blockText = blockText.Replace(match.Value, ReplacePropertyBags(match.Value, valor));
                     }
                 }
 
@@ -253,7 +245,6 @@ namespace GeneratePDF
                     body = Regex.Replace(body, @"\[F?MSC\]", m => m.Value.ToUpper(), RegexOptions.IgnoreCase);
                     body = body.Replace("<p>[MSC]</p>", "[MSC]");
                     body = body.Replace("<p>[FMSC]</p>", "[FMSC]");
-                    iInicial = 0;
                     iInicial = body.IndexOf("[MSC]");
                     if (iInicial != -1)
                     {
@@ -265,58 +256,57 @@ namespace GeneratePDF
                                 j = body.Length;
                             }
                         }
-                        fielBms5 = "";
-                        fielBms5 = body.Substring(iInicial, ((iFinal - iInicial) + 6));
+                        blockText = body.Substring(iInicial, ((iFinal - iInicial) + 6));
 
                         //recorremos si tiene repetidos y los cambiamos a como deberia 
-                        List<string> spansReapeat = new List<string>();
+                        List<string> spansRepeat = new List<string>();
 
-                        fielBms5Attributes = "";
+                        blockFields = "";
                         path = "";
                         classId = "";
-                        foreach (Match dataPath in rgSpans.Matches(fielBms5))
+                        foreach (Match dataPath in rgSpans.Matches(blockText))
                         {
-                            spansReapeat.Add(dataPath.Value);
+                            spansRepeat.Add(dataPath.Value);
 
                             path = rgxPath.Match(dataPath.Value).Value.Replace("data-fieldpath=", "").Replace("\"", "");
                             classId = path.Split('.')[0];
-                            fielBms5Attributes += path + ",";
+                            blockFields += path + ",";
                         }
-                        fielBms5Attributes = fielBms5Attributes != string.Empty ? fielBms5Attributes.Remove(fielBms5Attributes.Length - 1) : fielBms5Attributes;
+                        blockFields = blockFields != string.Empty ? blockFields.Remove(blockFields.Length - 1) : blockFields;
 
                         parameters = new List<SqlParameter>();
                         parameters.Add(new SqlParameter { DbType = DbType.String, Value = RecordId, ParameterName = "@Clave" });
                         parameters.Add(new SqlParameter { DbType = DbType.Int32, Value = idFormat, ParameterName = "@FormatId" });
-                        parameters.Add(new SqlParameter { DbType = DbType.String, Value = fielBms5Attributes, ParameterName = "@fields" });
+                        parameters.Add(new SqlParameter { DbType = DbType.String, Value = blockFields, ParameterName = "@fields" });
                         parameters.Add(new SqlParameter { DbType = DbType.String, Value = classId, ParameterName = "@principalClassId" });
-                        var dataSetWorkFlowsBMS5 = DBManager.GetFromSP(ConnectionString, "Sp_GetValuesForFormatByFields", parameters);
+                        var dataSetBlockValues = DBManager.GetFromSP(ConnectionString, "Sp_GetValuesForFormatByFields", parameters);
 
-                        List<string> sbodyBMS5Repeat = new List<string>();
+                        List<string> seenValues = new List<string>();
 
                         string valorDato = "";
-                        if (dataSetWorkFlowsBMS5.Tables.Count > 0)
+                        if (dataSetBlockValues.Tables.Count > 0)
                         {
-                            foreach (DataRow u5 in dataSetWorkFlowsBMS5.Tables[0].Rows)
+                            foreach (DataRow row in dataSetBlockValues.Tables[0].Rows)
                             {
                                 valorDato = "";
 
-                                foreach (var validateDataPath in spansReapeat)
+                                foreach (var validateDataPath in spansRepeat)
                                 {
                                     path = rgxPath.Match(validateDataPath).Value.Replace("data-fieldpath=", "").Replace("\"", "");
 
-                                    valorDato += u5[path].ToString();
+                                    valorDato += row[path].ToString();
                                 }
 
-                                if (!sbodyBMS5Repeat.Contains(valorDato))
+                                if (!seenValues.Contains(valorDato))
                                 {
-                                    value += u5[path].ToString() + ", ";
-                                    sbodyBMS5Repeat.Add(valorDato);
+                                    value += row[path].ToString() + ", ";
+                                    seenValues.Add(valorDato);
                                 }
 
                                 
                             }
                         }
-                        body = body.Replace(fielBms5, value);
+                        body = body.Replace(blockText, value);
                     }
                 }
 
@@ -368,10 +358,10 @@ namespace GeneratePDF
                     var toReplace = rgDataQuery.Match(match.Value).Value.Replace("data-query=", "").Replace("\"", "");
                     toReplace = replaceFLDParameters(idObject, toReplace, ConnectionString, RecordId);
                     var dataSetTable = DBManager.ExecuteQuery(ConnectionString, toReplace);
-                    var resultSet = rgSpamsTemplateSQLTable.Matches(match.Value);
+                    var resultSet = rgTemplateSQLTable.Matches(match.Value);
                     if (resultSet.Count > 0)
                     {
-                        var resultSetRepeat = rgSpamsTemplateRepeat.Matches(match.Value);
+                        var resultSetRepeat = rgTemplateRepeat.Matches(match.Value);
 
                         if (resultSetRepeat != null && resultSetRepeat.Count > 0)
                         {
@@ -383,7 +373,7 @@ namespace GeneratePDF
                                 string repeatValue = resultSetRepeat[0].Value.Replace("<!--INIREPEAT-->", string.Empty).Replace("<!--ENDREPEAT-->", string.Empty);
                                 foreach (DataColumn dc in row2.Table.Columns)
                                 {
-                                    repeatValue = repeatValue.Replace("FLD[" + dc.ColumnName.ToString() + "]", row2[dc.ColumnName].ToString());
+                                    repeatValue = repeatValue.Replace("FLD[" + dc.ColumnName + "]", row2[dc.ColumnName].ToString());
                                 }
                                 repeat += repeatValue;
                             }
@@ -398,14 +388,14 @@ namespace GeneratePDF
                 }
 
                 string fileNameRegEx = "fileName=(.*?)&";
-                Regex rgSpamsFileName = new Regex(fileNameRegEx);
+                Regex rgFileName = new Regex(fileNameRegEx);
 
-                foreach (Match match in rgSpamsImg.Matches(body))
+                foreach (Match match in rgImg.Matches(body))
                 {
                     var toReplaceRoute = match.Value;
-                    var toReplace = rgSpamsImgSrc.Match(match.Value).Value.Replace("src=", "").Replace("\"", "");
+                    var toReplace = rgImgSrc.Match(match.Value).Value.Replace("src=", "").Replace("\"", "");
                     var uri = new Uri(toReplace, UriKind.RelativeOrAbsolute);
-                    var pathWithoutHost = rgSpamsFileName.Match(toReplace).Value.Replace("fileName=", "").Replace("&", "");
+                    var pathWithoutHost = rgFileName.Match(toReplace).Value.Replace("fileName=", "").Replace("&", "");
                     if (baseUrl != string.Empty)
                     {
                         var valor = baseUrl + "Uploads" + "/" + "ImagesCkEditor" + "/" + "Formatos" + "/" + pathWithoutHost;
@@ -414,7 +404,7 @@ namespace GeneratePDF
                     }
                 }
 
-                foreach (Match match in rgSpamsSQL.Matches(body))
+                foreach (Match match in rgSpansSQL.Matches(body))
                 {
                     var toReplace = rgDataQuery.Match(match.Value).Value.Replace("data-query=", "").Replace("\"", "");
                     toReplace = replaceFLDParameters(idObject, toReplace, ConnectionString, RecordId);
@@ -428,20 +418,20 @@ namespace GeneratePDF
                 parameters.Add(new SqlParameter { DbType = DbType.Int32, Value = idFormat, ParameterName = "@FormatId" });
                 parameters.Add(new SqlParameter { DbType = DbType.String, Value = query, ParameterName = "@fields" });
                 parameters.Add(new SqlParameter { DbType = DbType.String, Value = classId, ParameterName = "@principalClassId" });
-                var dataSetWorkFlowsFileValues = DBManager.GetFromSP(ConnectionString, "Sp_GetValuesForFormatByFields", parameters);
+                var dataSetFieldValues = DBManager.GetFromSP(ConnectionString, "Sp_GetValuesForFormatByFields", parameters);
 
-                if (dataSetWorkFlowsFileValues.Tables.Count > 0 && dataSetWorkFlowsFileValues.Tables[0].Rows.Count > 0)
+                if (dataSetFieldValues.Tables.Count > 0 && dataSetFieldValues.Tables[0].Rows.Count > 0)
                 {
-                    foreach (DataColumn dc in dataSetWorkFlowsFileValues.Tables[0].Columns)
+                    foreach (DataColumn dc in dataSetFieldValues.Tables[0].Columns)
                     {
-                        var valor = dataSetWorkFlowsFileValues.Tables[0].Rows[0][dc].ToString();
+                        var valor = dataSetFieldValues.Tables[0].Rows[0][dc].ToString();
                         if (valor != string.Empty)
                         {
                             attribute = dc.ColumnName.Split('.');
                             parameters = new List<SqlParameter>();
                             parameters.Add(new SqlParameter { DbType = DbType.Int32, Value = attribute[1], ParameterName = "@AttributeId" });
-                            var dataSpartanMatadata = DBManager.GetFromSP(ConnectionString, "sp_GetSpartan_Metadata", parameters);
-                            if (dataSpartanMatadata.Tables.Count > 0 && dataSpartanMatadata.Tables[0].Rows.Count > 0 && dataSpartanMatadata.Tables[0].Rows[0]["Attribute_Type"].ToString() == "7")
+                            var dataSpartanMetadata = DBManager.GetFromSP(ConnectionString, "sp_GetSpartan_Metadata", parameters);
+                            if (dataSpartanMetadata.Tables.Count > 0 && dataSpartanMetadata.Tables[0].Rows.Count > 0 && dataSpartanMetadata.Tables[0].Rows[0]["Attribute_Type"].ToString() == "7")
                             {
                                 int file_Id = Convert.ToInt32(valor);
                                 parameters = new List<SqlParameter>();
@@ -497,11 +487,8 @@ namespace GeneratePDF
         private static string ReplacePropertyBags(string toReplace, string valor)
         {
             string defaultValueRegEx = "data-default=\"(.*?)\"";
-            string formatRegEx = "data-format=\"(.*?)\"";
-            Regex rgSpamsDefault = new Regex(defaultValueRegEx);
-            Regex rgSpamsFormat = new Regex(formatRegEx);
-            string valorDefault = rgSpamsDefault.Match(toReplace).Value.Replace("data-default=", "").Replace("\"", "");
-            string valorFormat = rgSpamsFormat.Match(toReplace).Value.Replace("data-format=", "").Replace("\"", "");
+            Regex rgDefault = new Regex(defaultValueRegEx);
+            string valorDefault = rgDefault.Match(toReplace).Value.Replace("data-default=", "").Replace("\"", "");
 
             if (valor == "" && valorDefault != null && valorDefault != "")
             {
