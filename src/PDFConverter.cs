@@ -1,9 +1,6 @@
 using System;
 using System.Drawing;
-using System.Drawing.Imaging;
-using System.Runtime;
 using Winnovative.WnvHtmlConvert.PdfDocument;
-using System.Data.SqlClient;
 using System.Globalization;
 using System.Text.RegularExpressions;
 
@@ -15,9 +12,8 @@ namespace GeneratePDF
         {
             // Create the HTML to PDF converter object
             string htmlString = "<head></head><body>" + body.Replace("@@@@Numero_Pagina@@@@", @"<label id='npag'>@@@@Numero_Pagina@@@@</label>") + "</body>";
-            string head = "";
-            // head is always "/" here, so the base-URL overloads are the ones taken below.
-            head = "/"; // agregamos un slash 
+            // baseUrl is always "/" here, so the base-URL overloads are the ones taken below.
+            string baseUrl = "/"; // agregamos un slash 
             Winnovative.WnvHtmlConvert.PdfConverter pdfConverter = new Winnovative.WnvHtmlConvert.PdfConverter();
             pdfConverter.LicenseKey = "YOUR_LICENSE_KEY";
             if (body.Contains("@SPA_pagesize=legal@"))
@@ -71,10 +67,9 @@ namespace GeneratePDF
 
             //El cabecero y pie los colocaremos con el siguiente formato.
             //[INI-ALTURACABECERO]70[FIN-ALTURACABECERO]
-            string VarAltura = "";
             // The marker is searched in the raw body but removed from htmlString; both hold the
             // same text, so the same span is found in both.
-            VarAltura = ObtenBuscaTexto(body, "[INI-ALTURACABECERO]", "[FIN-ALTURACABECERO]");
+            string VarAltura = ObtenBuscaTexto(body, "[INI-ALTURACABECERO]", "[FIN-ALTURACABECERO]");
             // With no marker the header height defaults to 70, written in marker form so the parse
             // below has one path for both cases.
             if (VarAltura == "") { VarAltura = "[INI-ALTURACABECERO]70[FIN-ALTURACABECERO]"; }
@@ -82,8 +77,7 @@ namespace GeneratePDF
             //Obten la altura
             float AlturaCabecero = float.Parse(VarAltura.Replace("[INI-ALTURACABECERO]", "").Replace("[FIN-ALTURACABECERO]", ""));
             //Obten la Altura del Pie
-            string VarAlturaPie = "";
-            VarAlturaPie = ObtenBuscaTexto(body, "[INI-ALTURAPIE]", "[FIN-ALTURAPIE]");
+            string VarAlturaPie = ObtenBuscaTexto(body, "[INI-ALTURAPIE]", "[FIN-ALTURAPIE]");
             // Footer height defaults to 60 when the body has no footer marker.
             if (VarAlturaPie == "") { VarAlturaPie = "[INI-ALTURAPIE]60[FIN-ALTURAPIE]"; }
             htmlString = htmlString.Replace(VarAlturaPie, "");    //eliminamos la Variable
@@ -94,11 +88,11 @@ namespace GeneratePDF
             // ShowFooter stay false from above.
             if (header != "")
             {
-                AddHeader(header, pdfConverter, head, AlturaCabecero);
+                AddHeader(header, pdfConverter, baseUrl, AlturaCabecero);
             }
             if (footer != "")
             {
-                AddFooter(footer, pdfConverter, head, AlturaPie);
+                AddFooter(footer, pdfConverter, baseUrl, AlturaPie);
             }
 
             pdfConverter.PdfDocumentOptions.LeftMargin = 5;
@@ -112,9 +106,9 @@ namespace GeneratePDF
             // little room where the number is drawn; the label stays, so that it is mapped.
             htmlString = htmlString.Replace("<label id='npag'>@@@@Numero_Pagina@@@@</label>", "<label id='npag'>&nbsp;&nbsp;</label>");
             Winnovative.WnvHtmlConvert.PdfDocument.Document pdfDocumentP;
-            if (head.Length > 0)
+            if (baseUrl.Length > 0)
             {
-                pdfDocumentP = pdfConverter.GetPdfDocumentObjectFromHtmlString(htmlString, head);
+                pdfDocumentP = pdfConverter.GetPdfDocumentObjectFromHtmlString(htmlString, baseUrl);
             }
             else
             {
@@ -211,13 +205,10 @@ namespace GeneratePDF
             //La funcion busca el Texto de nuestros Archivos que se
             //Encuentran con la siguiente Variable [INICIO]Texto[FIN]
             // Revisar el Archivo HTML que se adjunto para ver su Funcionamiento
-            // DECLARACION DE VARIABLES
-            string tmp = "";
-            tmp = TextoCompleto;
             // INICIALIZAMOS VARIABLES
             int vInicioPosicion = 0;
             string vRetorno = "";
-            string str = tmp;
+            string str = TextoCompleto;
 
             int longitudVariableBusca = variableInicio.Length;
 
@@ -274,29 +265,28 @@ namespace GeneratePDF
 
         private static string AplicaFormatoNumeroLetra(string connectionString, string Form)
         {
-            string FormC = "";
-            FormC = Form;
+            string FormC = Form;
             int vInicioPosicion = 0;
             string vRetorno = "";
             // str is a snapshot that is scanned while FormC is rewritten, so the indexes stay
             // valid as replacements change the length. Replace changes every identical span at
             // once.
             string str = FormC;
-            string InicioFecha = "[INI-NUMEROLETRA]";
-            string FinFecha = "[FIN-NUMEROLETRA]";
+            string InicioNumero = "[INI-NUMEROLETRA]";
+            string FinNumero = "[FIN-NUMEROLETRA]";
             string vValor = "";
             for (int i = 0; i <= str.Length - 1; i++)
             {
                 // 17 is the length of both "[INI-NUMEROLETRA]" and "[FIN-NUMEROLETRA]".
                 if ((i + 17) <= str.Length)
                 {
-                    if (str.Substring(i, 17) == InicioFecha) { vInicioPosicion = i; }//VARIABLE INICIO
+                    if (str.Substring(i, 17) == InicioNumero) { vInicioPosicion = i; }//VARIABLE INICIO
                     //VARIABLE FIN
-                    if (str.Substring(i, 17) == FinFecha)
+                    if (str.Substring(i, 17) == FinNumero)
                     {
                         vRetorno = str.Substring(vInicioPosicion, (i + 17) - vInicioPosicion);
-                        vValor = vRetorno.Replace(InicioFecha, "");
-                        vValor = vValor.Replace(FinFecha, "");
+                        vValor = vRetorno.Replace(InicioNumero, "");
+                        vValor = vValor.Replace(FinNumero, "");
                         //Extraer el dato convertido de la base de datos
                         vValor = vValor + " " + DBManager.RegresaDato(connectionString, "SELECT lower(dbo.FncCantidadConLetra(cast('" + vValor.Replace("'", "''") + "' as decimal(18,2))) )");
                         FormC = FormC.Replace(vRetorno, vValor);
@@ -309,8 +299,7 @@ namespace GeneratePDF
 
         private static string AplicaFormatoFechaCorta(string Form)
         {
-            string FormC = "";
-            FormC = Form;
+            string FormC = Form;
             int vInicioPosicion = 0;
             string vRetorno = "";
             string str = FormC;
@@ -348,29 +337,28 @@ namespace GeneratePDF
 
         private static string AplicaFormatoCurrency(string Form)
         {
-            string FormC = "";
-            FormC = Form;
+            string FormC = Form;
             int vInicioPosicion = 0;
             string vRetorno = "";
             string str = FormC;
-            string InicioFecha = "[INI-FORMATOCURRENCY-ES-ES]";
-            string FinFecha = "[FIN-FORMATOCURRENCY-ES-ES]";
-            string InicioFecha2 = "[INI-FORMATOCURRENCY-EN-US]";
-            string FinFecha2 = "[FIN-FORMATOCURRENCY-EN-US]";
+            string InicioCurrency = "[INI-FORMATOCURRENCY-ES-ES]";
+            string FinCurrency = "[FIN-FORMATOCURRENCY-ES-ES]";
+            string InicioCurrency2 = "[INI-FORMATOCURRENCY-EN-US]";
+            string FinCurrency2 = "[FIN-FORMATOCURRENCY-EN-US]";
             CultureInfo Format = new CultureInfo("es-ES");
             for (int i = 0; i <= str.Length - 1; i++)
             {
                 // 27 is the length of all four currency markers.
                 if ((i + 27) <= str.Length)
                 {
-                    if (str.Substring(i, 27) == InicioFecha) { vInicioPosicion = i; Format = new CultureInfo("es-ES"); }//VARIABLE INICIO
-                    if (str.Substring(i, 27) == InicioFecha2) { vInicioPosicion = i; Format = new CultureInfo("en-US"); }//VARIABLE INICIO
+                    if (str.Substring(i, 27) == InicioCurrency) { vInicioPosicion = i; Format = new CultureInfo("es-ES"); }//VARIABLE INICIO
+                    if (str.Substring(i, 27) == InicioCurrency2) { vInicioPosicion = i; Format = new CultureInfo("en-US"); }//VARIABLE INICIO
                     //VARIABLE FIN
-                    if ((str.Substring(i, 27) == FinFecha) || (str.Substring(i, 27) == FinFecha2))
+                    if ((str.Substring(i, 27) == FinCurrency) || (str.Substring(i, 27) == FinCurrency2))
                     {
                         vRetorno = str.Substring(vInicioPosicion, (i + 27) - vInicioPosicion);
-                        string vValor = vRetorno.Replace("&nbsp;", string.Empty).Replace(InicioFecha2, "").Replace(InicioFecha, "");
-                        vValor = vValor.Replace("&nbsp;", string.Empty).Replace(FinFecha2, "").Replace(FinFecha, "");
+                        string vValor = vRetorno.Replace("&nbsp;", string.Empty).Replace(InicioCurrency2, "").Replace(InicioCurrency, "");
+                        vValor = vValor.Replace("&nbsp;", string.Empty).Replace(FinCurrency2, "").Replace(FinCurrency, "");
                         // "C" formats with the chosen culture's currency symbol and separators.
                         // The input is parsed with the current culture.
                         if (vValor != "") { vValor = Convert.ToDecimal(vValor.Trim()).ToString("C", Format); }
@@ -383,26 +371,25 @@ namespace GeneratePDF
 
         private static string AplicaFormatoHoraLarga(string connectionString, string Form)
         {
-            string FormC = "";
-            FormC = Form;
+            string FormC = Form;
             int vInicioPosicion = 0;
             string vRetorno = "";
             string str = FormC;
-            string InicioFecha = "[INI-FORMATOHORALARGA]";
-            string FinFecha = "[FIN-FORMATOHORALARGA]";
+            string InicioHora = "[INI-FORMATOHORALARGA]";
+            string FinHora = "[FIN-FORMATOHORALARGA]";
             string vValor = "";
             for (int i = 0; i <= str.Length - 1; i++)
             {
                 // 22 is the length of both long-time markers.
                 if ((i + 22) <= str.Length)
                 {
-                    if (str.Substring(i, 22) == InicioFecha) { vInicioPosicion = i; }//VARIABLE INICIO
+                    if (str.Substring(i, 22) == InicioHora) { vInicioPosicion = i; }//VARIABLE INICIO
                     //VARIABLE FIN
-                    if (str.Substring(i, 22) == FinFecha)
+                    if (str.Substring(i, 22) == FinHora)
                     {
                         vRetorno = str.Substring(vInicioPosicion, (i + 22) - vInicioPosicion);
-                        vValor = vRetorno.Replace(InicioFecha, "");
-                        vValor = vValor.Replace(FinFecha, "");
+                        vValor = vRetorno.Replace(InicioHora, "");
+                        vValor = vValor.Replace(FinHora, "");
                         if (vValor != "")
                         {
                             // At most the first five characters are sent, an "HH:mm" shape.
@@ -417,8 +404,7 @@ namespace GeneratePDF
 
         private static string AplicaFormatoFechaLarga(string connectionString, string Form)
         {
-            string FormC = "";
-            FormC = Form;
+            string FormC = Form;
             int vInicioPosicion = 0;
             string vRetorno = "";
             string str = FormC;
