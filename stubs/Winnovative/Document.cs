@@ -53,7 +53,7 @@ namespace Winnovative.WnvHtmlConvert.PdfDocument
     {
         internal readonly SizeF Size;
         internal readonly PointF Origin;
-        internal readonly PdfFont DefaultFont = new PdfFont("F1", 10);
+        internal readonly PdfFont DefaultFont = new PdfFont("F1", PdfConverter.FontSize);
 
         internal Document(SizeF size, PointF origin) { Size = size; Origin = origin; }
 

@@ -108,7 +108,7 @@ namespace Winnovative.WnvHtmlConvert
 
     public class PdfConverter
     {
-        const float FontSize = 10, LineHeight = 12;
+        internal const float FontSize = 10, LineHeight = 12;
 
         public string LicenseKey { get; set; }
         public PdfDocumentOptions PdfDocumentOptions { get; } = new PdfDocumentOptions();
